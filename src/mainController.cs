@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class mainController : MonoBehaviour {
+
+	public void LoadLevel(string level){
+		Application.LoadLevel(level);
+	}
+}
