@@ -248,7 +248,7 @@ namespace UnityEngine
 			named[g.name] = g;
 			if (d.TryGetProperty("components", out JsonElement components))
 				foreach (JsonProperty c in components.EnumerateObject())
-					fields.Add((g.AddComponent(typeof(Object).Assembly.GetType(c.Name, true)), c.Value));
+					fields.Add((g.AddComponent(typeof(Object).Assembly.GetType(c.Name) ?? typeof(Object).Assembly.GetType("UnityEngine." + c.Name, true)), c.Value));
 			if (d.TryGetProperty("children", out JsonElement children))
 				foreach (JsonElement child in children.EnumerateArray()) Make(child, g.transform, named, fields);
 			return g;
