@@ -314,12 +314,12 @@ public class DungeonSelectionController : MonoBehaviour {
 			searchText.GetComponent<tk2dTextMesh>().text = string.Empty;
 			searchText.GetComponent<tk2dTextMesh>().Commit();
 
-			StartCoroutine(CoSearch());
 			// The search button is disabled until CoSearch finishes; every branch there turns it
 			// back on, so a second search cannot start while one is running.
 			searchSearchButton.GetComponent<BoxCollider>().enabled = false;
 			searchErrorText.GetComponent<tk2dTextMesh>().text = LanguageManager.GetText("search.search");
 			searchErrorText.GetComponent<tk2dTextMesh>().Commit();
+			StartCoroutine(CoSearch());
 		}
 	}
 
