@@ -35,7 +35,7 @@ public static class Host
 		if (line.StartsWith("click "))
 			GameObject.Find(line.Substring(6))?.GetComponent<tk2dUIItem>()?.Click();
 		else if (line.StartsWith("type "))
-			Engine.All().Select(g => g.GetComponent<tk2dUITextInput>()).FirstOrDefault(input => input != null && input.gameObject.activeInHierarchy).Text = line.Substring(5);
+			Engine.All().Select(g => g.GetComponent<tk2dUITextInput>()).FirstOrDefault(input => input != null && input.gameObject.activeInHierarchy)?.Text = line.Substring(5);
 		else
 			Console.WriteLine("commands: click NAME, type TEXT, quit");
 	}
