@@ -80,7 +80,7 @@ namespace UnityEngine
 		public void SendMessage(string methodName)
 		{
 			foreach (MonoBehaviour m in components.OfType<MonoBehaviour>().ToArray())
-				m.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(m, null);
+				m.Call(methodName);
 		}
 
 		public static GameObject Find(string name) => Engine.All().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
@@ -105,6 +105,10 @@ namespace UnityEngine
 		internal bool awoken;
 		public void StartCoroutine(IEnumerator routine) => Engine.Start(this, routine);
 		public static void print(object message) => Debug.Log(message);
+
+		/// <summary>Calls the named method without arguments, private ones too, where this behaviour has it.</summary>
+		internal void Call(string methodName) =>
+			GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(this, null);
 	}
 
 	public class Transform : Component, IEnumerable
@@ -332,7 +336,7 @@ namespace UnityEngine
 				foreach (MonoBehaviour m in g.components.OfType<MonoBehaviour>().Where(m => !m.awoken).ToArray())
 				{
 					m.awoken = true;
-					m.GetType().GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(m, null);
+					m.Call("Awake");
 				}
 		}
 
