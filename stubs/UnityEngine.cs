@@ -264,6 +264,8 @@ namespace UnityEngine
 	{
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 		internal readonly Task<(string text, string error)> request;
+		/// <summary>The frame the request was made in; an answer reaches its coroutine no sooner than the next frame.</summary>
+		internal readonly int frame = Engine.frames;
 
 		public WWW(string url) { request = Get(url); }
 
@@ -309,6 +311,8 @@ namespace UnityEngine
 		internal static string levelToLoad;
 		static readonly List<Routine> routines = new List<Routine>();
 		static double time;
+		/// <summary>The number of the frame now running, or of the next one between frames, when the host's commands run.</summary>
+		internal static int frames;
 
 		class Routine
 		{
@@ -364,7 +368,7 @@ namespace UnityEngine
 		static bool Ready(Routine r) => r.body.Current switch
 		{
 			WaitForSeconds => time >= r.until - 1e-6,
-			WWW www => www.request.Wait(TimeSpan.FromSeconds(15)),
+			WWW www => frames > www.frame && www.request.Wait(TimeSpan.FromSeconds(15)),
 			_ => true,
 		};
 
@@ -386,6 +390,7 @@ namespace UnityEngine
 				build();
 				AwakeAll();
 			}
+			frames++;
 		}
 
 		static void Kill(Object o)

@@ -60,6 +60,7 @@ public class DungeonSelectionTests : GameTest
 		Click("popular");
 		Assert.Equal(new[] { "111", "105", "107", "110", "103", "101", "108", "106", "102", "104" }, Rows("Content"));
 		Assert.Equal(-50, Find("Content").transform.Cast<Transform>().First().localPosition.y);
+		Assert.Equal(-3250, Find("selectionLoad(Clone)").transform.localPosition.y);
 		Assert.Equal(1f, Find("popular").GetComponent<tk2dSlicedSprite>().color.a);
 		Assert.Equal(0f, Find("new").GetComponent<tk2dSlicedSprite>().color.a);
 		Assert.Equal(new Color32(45, 32, 25, 255), (Color)Find("popular").transform.FindChild("text").GetComponent<tk2dTextMesh>().color);
