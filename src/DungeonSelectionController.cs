@@ -560,7 +560,7 @@ public class DungeonSelectionController : MonoBehaviour {
 
 		WWW www = new WWW(url);
 		yield return www;
-		if(www.text != "error"){
+		if(www.text != "error" && www.error == null){
 			string dungeonJson = www.text;
 			
 			var dict = Json.Deserialize(dungeonJson) as Dictionary<string, object>;

@@ -47,6 +47,12 @@ public class DungeonSelectionTests : GameTest
 	public void LoadMoreAppendsTheLastPageAndRemovesItself()
 	{
 		OpenUnlocked();
+		StopServer();
+		Click("loadButton");
+		Assert.Equal(T("selection.fail"), Text("errorText"));
+		Assert.Equal(Newest.Take(10), Rows("Content"));
+
+		StartServer();
 		Click("loadButton");
 		Assert.Equal(Newest, Rows("Content"));
 		Assert.Equal(-3250, Find("Content").transform.Cast<Transform>().Last().localPosition.y + 320);

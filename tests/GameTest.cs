@@ -13,31 +13,47 @@ using UnityEngine;
 /// <summary>
 /// Runs the game as the host does: its scenes, its commands and the stand-in engine's frame loop, against the server
 /// stand-in started here on a free port with its clock on the day after the data's daily runs. Each test starts with
-/// no stored prefs and a network.
+/// no stored prefs, a network and the server up; a test may stop the server to see a request fail.
 /// </summary>
 public abstract class GameTest
 {
+	static readonly string root = Root(AppContext.BaseDirectory);
+	static int port;
+	static Process server;
+
 	static GameTest()
 	{
 		var listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		port = ((IPEndPoint)listener.LocalEndpoint).Port;
 		listener.Stop();
-		string root = AppContext.BaseDirectory;
-		while (!File.Exists(Path.Combine(root, "stubs", "server.py"))) root = Path.GetDirectoryName(root);
-		Process server = Process.Start(new ProcessStartInfo("python3", $"stubs/server.py --port {port} --now 14122026093000") { WorkingDirectory = root });
+		StartServer();
 		AppDomain.CurrentDomain.ProcessExit += (sender, e) => server.Kill();
+		Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
+		Host.Register();
+	}
+
+	static string Root(string dir) => File.Exists(Path.Combine(dir, "stubs", "server.py")) ? dir : Root(Path.GetDirectoryName(dir));
+
+	protected static void StartServer()
+	{
+		server = Process.Start(new ProcessStartInfo("python3", $"stubs/server.py --port {port} --now 14122026093000") { WorkingDirectory = root });
 		for (int i = 0; i < 100; i++)
 		{
 			try { new TcpClient("127.0.0.1", port).Dispose(); break; }
 			catch (SocketException) { Thread.Sleep(50); }
 		}
-		Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
-		Host.Register();
+	}
+
+	protected static void StopServer()
+	{
+		server.Kill();
+		server.WaitForExit();
 	}
 
 	protected GameTest()
 	{
+		if (server.HasExited) StartServer();
 		ObscuredPrefs.DeleteAll();
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 	}
