@@ -406,8 +406,9 @@ public class DungeonSelectionController : MonoBehaviour {
 							itemData.Setup();
 							y -= 320;
 							// lastDungeonIndex is still advanced here, although the search list
-							// does not page.
-							lastDungeonIndex++;
+							// does not page; an answer that comes after a list tab was opened
+							// leaves that list's index alone.
+							if(currentSelection == "search") lastDungeonIndex++;
 							
 						}
 					}
@@ -554,12 +555,16 @@ public class DungeonSelectionController : MonoBehaviour {
 	IEnumerator CoLoadDungeons(){
 
 
-		// The selection key and row offset are the only paging inputs; a request started with a
-		// stale lastDungeonIndex returns an overlapping page.
+		// The selection key and row offset are the only paging inputs. An answer that comes back
+		// after the tab changed, or after another page was added, is dropped, so no rows of
+		// another list and no page twice are added.
+		string selection = currentSelection;
+		int start = lastDungeonIndex;
 		string url = "http://www.dungeon-server.example/CardCrawl/dungeons/getDungeons.php?selection=" + currentSelection + "&start=" + lastDungeonIndex;
 
 		WWW www = new WWW(url);
 		yield return www;
+		if(selection != currentSelection || start != lastDungeonIndex) yield break;
 		if(www.text != "error" && www.error == null){
 			string dungeonJson = www.text;
 			

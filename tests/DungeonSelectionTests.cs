@@ -62,9 +62,10 @@ public class DungeonSelectionTests : GameTest
 	[Fact]
 	public void TabsReloadTheListInTheirOrderOnce()
 	{
+		string[] popular = { "111", "105", "107", "110", "103", "101", "108", "106", "102", "104" };
 		OpenUnlocked();
 		Click("popular");
-		Assert.Equal(new[] { "111", "105", "107", "110", "103", "101", "108", "106", "102", "104" }, Rows("Content"));
+		Assert.Equal(popular, Rows("Content"));
 		Assert.Equal(-50, Find("Content").transform.Cast<Transform>().First().localPosition.y);
 		Assert.Equal(-3250, Find("selectionLoad(Clone)").transform.localPosition.y);
 		Assert.Equal(1f, Find("popular").GetComponent<tk2dSlicedSprite>().color.a);
@@ -77,6 +78,19 @@ public class DungeonSelectionTests : GameTest
 
 		Click("best");
 		Assert.Equal(new[] { "110", "106", "103" }, Rows("Content")[..3]);
+
+		Host.Execute("click new");
+		Host.Execute("click popular");
+		Host.Settle();
+		Assert.Equal(popular, Rows("Content"));
+
+		Click("search");
+		Host.Execute("type 106");
+		Host.Execute("click searchSearchButton");
+		Host.Execute("click new");
+		Host.Settle();
+		Click("loadButton");
+		Assert.Equal(Newest, Rows("Content"));
 	}
 
 	[Fact]
