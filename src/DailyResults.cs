@@ -28,25 +28,24 @@ public class DailyResults:MonoBehaviour
 		bool InternetConnectivity = true;
 		if(InternetConnectivity){
 			string url = "http://www.gameservice.example/time";
-			WWW servertime = new WWW(url);
-			yield return servertime;
-			if(servertime.error == null){
+			WWW serverTimeRequest = new WWW(url);
+			yield return serverTimeRequest;
+			if(serverTimeRequest.error == null){
 				bool error = true;
-				string firstChar = servertime.text.Length > 0 ? servertime.text[0].ToString() : string.Empty;
+				string firstChar = serverTimeRequest.text.Length > 0 ? serverTimeRequest.text[0].ToString() : string.Empty;
 				// Only a body that starts with a digit goes on to ParseExact below.
 				if(firstChar == "0" || firstChar == "1" || firstChar == "2" || firstChar == "3" || firstChar == "4" ||
 					firstChar == "5" || firstChar == "6" || firstChar == "7" || firstChar == "8" || firstChar == "9"
 				){
 					error = false;
 				}
-				if(error == false && servertime.error == null
-					&& !string.IsNullOrEmpty(servertime.text)
+				if(error == false && serverTimeRequest.error == null
+					&& !string.IsNullOrEmpty(serverTimeRequest.text)
 					&& GameObject.Find("StartScene")
 				){
-					DateTime serverTime = new DateTime();
 					// The body must be exactly 14 digits: day, month, four-digit year, then hours,
 					// minutes and seconds.
-					serverTime = DateTime.ParseExact(servertime.text, "ddMMyyyyHHmmss",null);
+					DateTime serverTime = DateTime.ParseExact(serverTimeRequest.text, "ddMMyyyyHHmmss",null);
 					DateTime yesterday = serverTime;
 					yesterday -= TimeSpan.FromDays(1);
 					if(string.IsNullOrEmpty(ObscuredPrefs.GetString("hasDisplayedDailyResultsForDate"))){
