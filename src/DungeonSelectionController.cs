@@ -174,11 +174,11 @@ public class DungeonSelectionController : MonoBehaviour {
 	}
 
 	IEnumerator Shake (float magnitude,float duration) {
-		GameObject anker = GameObject.Find("Scaler");
+		GameObject scaler = GameObject.Find("Scaler");
 		float elapsed = 0f;
 		// The start position is taken when the shake begins; if two shakes overlap, the second one
 		// captures an already offset position and restores to that.
-		Vector3 originalCamPos = anker.transform.localPosition;
+		Vector3 originalPos = scaler.transform.localPosition;
 		while (elapsed < duration) {
 			elapsed += Time.deltaTime;          
 			float percentComplete = elapsed / duration;         
@@ -190,12 +190,12 @@ public class DungeonSelectionController : MonoBehaviour {
 			float y = UnityEngine.Random.value * 2f - 1f;
 			x *= magnitude * damper;
 			y *= magnitude * damper;
-			anker.transform.localPosition = new Vector3(originalCamPos.x + x, originalCamPos.y + y, originalCamPos.z);
+			scaler.transform.localPosition = new Vector3(originalPos.x + x, originalPos.y + y, originalPos.z);
 			yield return null;
 		}
 		// Restores the exact start position, because the last random offset would otherwise leave
 		// the Scaler displaced.
-		anker.transform.localPosition = originalCamPos;
+		scaler.transform.localPosition = originalPos;
 	}
 
 	IEnumerator CoOpenUnlockMenu(string type){
